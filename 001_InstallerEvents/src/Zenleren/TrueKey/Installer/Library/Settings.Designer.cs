@@ -327,5 +327,23 @@ namespace Zenleren.TrueKey.Installer.Library {
                 return ((int)(this["NumDownloadTasks"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://telemetry.example/track/?data=")]
+        public string MixPanelUrl {
+            get {
+                return ((string)(this["MixPanelUrl"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://YOUR_SENTRY_KEY@errors.example/YOUR_PROJECT_ID")]
+        public string SentryDsn {
+            get {
+                return ((string)(this["SentryDsn"]));
+            }
+        }
     }
 }

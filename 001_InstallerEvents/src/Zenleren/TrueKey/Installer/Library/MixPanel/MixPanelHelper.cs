@@ -22,7 +22,7 @@ namespace Zenleren.TrueKey.Installer.Library.MixPanel
     /// </summary>
     public class MixPanelHelper
     {
-        private const string mixPanel_url = "https://telemetry.example/track/?data=";
+        private static readonly string mixPanel_url = Settings.Default.MixPanelUrl;
         private MixPanelInfo mMixPanelInfo;
         string sAppVersion = string.Empty;
         private TimeSpan startTime;

@@ -1,0 +1,6 @@
+namespace InstallerEvents
+{
+    internal enum CSPOperationType
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace InstallerEvents
+{
+    public enum EventId
+    {
+    }
+}
