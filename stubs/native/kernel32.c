@@ -1,0 +1,52 @@
+/* Stand-in for the parts of Windows' kernel32 that the programs call, for Mono's
+   DllImport("kernel32") on Linux. Libraries are loaded with dlopen; there are no 8.3 names. */
+#include <dlfcn.h>
+#include <stdint.h>
+#include <string.h>
+#include <unistd.h>
+
+#define ERROR_FILE_NOT_FOUND 2
+#define ERROR_BAD_EXE_FORMAT 193
+
+static __thread int last_error;
+static uint32_t error_mode;
+
+uint32_t SetErrorMode(uint32_t mode)
+{
+    uint32_t previous = error_mode;
+    error_mode = mode;
+    return previous;
+}
+
+void *LoadLibrary(const char *path)
+{
+    void *module = dlopen(path, RTLD_NOW);
+    if (module == NULL)
+        last_error = access(path, F_OK) == 0 ? ERROR_BAD_EXE_FORMAT : ERROR_FILE_NOT_FOUND;
+    return module;
+}
+
+int FreeLibrary(void *module)
+{
+    return dlclose(module) == 0;
+}
+
+int GetLastError(void)
+{
+    return last_error;
+}
+
+/* Returns the length copied, or the size needed (with its terminator) when the buffer is too small. */
+int GetShortPathName(const char *path, char *buffer, int size)
+{
+    int length = (int)strlen(path);
+    if (access(path, F_OK) != 0)
+    {
+        last_error = ERROR_FILE_NOT_FOUND;
+        return 0;
+    }
+    if (buffer == NULL || size <= length)
+        return length + 1;
+    memcpy(buffer, path, length + 1);
+    return length;
+}
