@@ -38,6 +38,7 @@ namespace Tests
         }
 
         public static string InstallerEvents { get { return Built("001_InstallerEvents/src/InstallerEvents", "InstallerEvents.exe"); } }
+        public static string InstallerExample { get { return Built("001_InstallerEvents/examples/InstallerExample", "InstallerExample.exe"); } }
 
         public Process Start(string exe, params string[] args)
         {
