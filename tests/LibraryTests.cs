@@ -13,14 +13,8 @@ namespace Tests
     /// </summary>
     public class RegistryHelperTests
     {
-        private static readonly Sandbox box = new Sandbox();
-        private static readonly RegistryHelper helper;
-
-        static RegistryHelperTests()
-        {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", box.Registry);
-            helper = RegistryHelper.GetInstance();
-        }
+        private static readonly Sandbox box = Sandbox.InProcess;
+        private static readonly RegistryHelper helper = RegistryHelper.GetInstance();
 
         private static void Write(string path, string name, object value, RegistryValueKind kind = RegistryValueKind.String)
         {

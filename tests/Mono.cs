@@ -17,11 +17,12 @@ namespace Tests
 
         public Sandbox()
         {
+            Home = Path.Combine(Dir, "home");
             Directory.CreateDirectory(Dir);
         }
 
         public string Registry { get { return Path.Combine(Dir, "registry"); } }
-        public string Home { get { return Path.Combine(Dir, "home"); } }
+        public string Home;
 
         private static string FindRoot()
         {
@@ -35,6 +36,32 @@ namespace Tests
         {
             var config = AppDomain.CurrentDomain.BaseDirectory.Contains("/Release/") ? "Release" : "Debug";
             return Path.Combine(Root, projectDir, "bin", config, "net48", exe);
+        }
+
+        public static string SmartNotifier { get { return Built("002_LorviTo/src/LorviTo/Truekey/SmartNotifier", "SmartNotifier.exe"); } }
+
+        /// <summary>
+        /// The store that Microsoft.Win32.Registry of this test process itself uses; Mono reads HOME
+        /// once at start, so its HKEY_CURRENT_USER stays the user's own.
+        /// </summary>
+        public static readonly Sandbox InProcess = ForThisProcess();
+
+        private static Sandbox ForThisProcess()
+        {
+            var box = new Sandbox();
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", box.Registry);
+            box.Home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            box.LinkCurrentUser();
+            return box;
+        }
+
+        /// <summary>The stand-in setup that makes HKEY_USERS\&lt;user&gt; this store's HKEY_CURRENT_USER.</summary>
+        public void LinkCurrentUser()
+        {
+            var psi = new ProcessStartInfo("sh", "\"" + Path.Combine(Root, "stubs", "link-current-user.sh") + "\"") { UseShellExecute = false };
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry;
+            psi.EnvironmentVariables["HOME"] = Home;
+            Process.Start(psi).WaitForExit();
         }
 
         public static string InstallerEvents { get { return Built("001_InstallerEvents/src/InstallerEvents", "InstallerEvents.exe"); } }

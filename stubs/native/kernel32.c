@@ -1,6 +1,9 @@
 /* Stand-in for the parts of Windows' kernel32 that the programs call, for Mono's
-   DllImport("kernel32") on Linux. Libraries are loaded with dlopen; there are no 8.3 names. */
+   DllImport("kernel32") on Linux. Libraries are loaded with dlopen; there are no 8.3 names; SIGHUP and SIGTERM
+   stand for the logoff and shutdown console events. */
 #include <dlfcn.h>
+#include <pthread.h>
+#include <signal.h>
 #include <stdint.h>
 #include <string.h>
 #include <unistd.h>
@@ -49,4 +52,43 @@ int GetShortPathName(const char *path, char *buffer, int size)
         return length + 1;
     memcpy(buffer, path, length + 1);
     return length;
+}
+
+#define CTRL_LOGOFF_EVENT 5
+#define CTRL_SHUTDOWN_EVENT 6
+
+static int (*ctrl_handler)(int);
+static int signal_pipe[2] = { -1, -1 };
+
+static void on_signal(int signo)
+{
+    char event = signo == SIGHUP ? CTRL_LOGOFF_EVENT : CTRL_SHUTDOWN_EVENT;
+    if (write(signal_pipe[1], &event, 1) < 0) { }
+}
+
+/* Calls the handler from a thread of its own, not inside the signal handler. */
+static void *dispatch(void *unused)
+{
+    char event;
+    while (read(signal_pipe[0], &event, 1) == 1)
+        if (ctrl_handler != NULL)
+            ctrl_handler(event);
+    return unused;
+}
+
+int SetConsoleCtrlHandler(int (*handler)(int), int add)
+{
+    ctrl_handler = add ? handler : NULL;
+    if (add && signal_pipe[0] < 0) {
+        pthread_t thread;
+        struct sigaction action;
+        if (pipe(signal_pipe) != 0)
+            return 0;
+        pthread_create(&thread, NULL, dispatch, NULL);
+        memset(&action, 0, sizeof action);
+        action.sa_handler = on_signal;
+        sigaction(SIGHUP, &action, NULL);
+        sigaction(SIGTERM, &action, NULL);
+    }
+    return 1;
 }

@@ -304,14 +304,15 @@ namespace LorviTo.Truekey.SmartNotifier
         {
             List<TaskAction> taskActions = new List<TaskAction>();
             var subKeys = RegistryHelper.GetRegistrySubKeys(Registry.CurrentUser, Constants.REGISTRY_PATH_MONITOR);
-            // Only the first subkey is read, so at most one task is ever loaded, whatever count is
-            // logged.
+            // Every task subkey is read.
             if (subKeys.Length > 0)
             {
-                var taskRegAction = ReadActionRegistryValues(subKeys[0]);
-                taskActions.Add(taskRegAction);
+                foreach (var subKey in subKeys)
+                {
+                    taskActions.Add(ReadActionRegistryValues(subKey));
+                }
 
-                Logger.Trace("ReadTasksFromRegistry, tasks found in registry [count=" + subKeys.Length + ", firstname=" + taskRegAction.Name + "]");
+                Logger.Trace("ReadTasksFromRegistry, tasks found in registry [count=" + subKeys.Length + ", firstname=" + subKeys[0] + "]");
             }
             else
             {
