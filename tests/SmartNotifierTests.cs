@@ -81,7 +81,12 @@ namespace Tests
             box.SetValue("CurrentUser", Tasks + @"\slow", "NextTime", "int", "500");
             Assert.True(Eventually(() => File.Exists(slow)));
 
-            Directory.Delete(box.KeyDir("CurrentUser", Tasks + @"\added"), true);
+            // A run that was already due can write its count while the key goes, so delete until gone.
+            Assert.True(Eventually(() =>
+            {
+                try { Directory.Delete(box.KeyDir("CurrentUser", Tasks + @"\added"), true); } catch (IOException) { }
+                return !Directory.Exists(box.KeyDir("CurrentUser", Tasks + @"\added"));
+            }));
             Thread.Sleep(2000);
             File.Delete(added);
             Thread.Sleep(2000);

@@ -11,5 +11,10 @@ namespace Velocity.State
 			: base ()
 		{
 		}
+
+		public StateChangeException (string nextState)
+			: base (nextState)
+		{
+		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Velocity.IoC;
 
 namespace Velocity.VisualState {
     public class Show : FrameworkElement {

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace VelocityExample
+{
+    public partial class App : Application
+    {
+    }
+}
