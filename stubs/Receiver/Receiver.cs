@@ -68,9 +68,9 @@ namespace Receiver
         static void PrintReport(Dictionary<string, object> evt)
         {
             var exception = (Dictionary<string, object>)((object[])((Dictionary<string, object>)evt["exception"])["values"])[0];
-            object mechanism, data, tags;
-            exception.TryGetValue("mechanism", out mechanism);
-            data = mechanism != null && ((Dictionary<string, object>)mechanism).TryGetValue("data", out data) ? data : null;
+            object mechanism, data = null, tags;
+            if (exception.TryGetValue("mechanism", out mechanism))
+                ((Dictionary<string, object>)mechanism).TryGetValue("data", out data);
             evt.TryGetValue("tags", out tags);
             Print("report: " + exception["value"] + " data=" + Json.Serialize(data) + " tags=" + Json.Serialize(tags));
         }
