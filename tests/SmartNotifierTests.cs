@@ -98,8 +98,9 @@ namespace Tests
         [InlineData("HUP")]
         public void ShutdownAndLogoffEndItCleanly(string signal)
         {
+            var running = AddTask("running", 200);
             notifier = box.Start(Sandbox.SmartNotifier);
-            Thread.Sleep(2000);
+            Assert.True(Eventually(() => File.Exists(running)));
 
             Process.Start("kill", "-" + signal + " " + notifier.Id).WaitForExit();
 
