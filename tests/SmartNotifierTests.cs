@@ -119,6 +119,7 @@ namespace Tests
         [Fact]
         public void TaskUpdatesWriteTheRegistry()
         {
+            // Points this process's registry store at the sandbox before TasksRegistry first opens it.
             var box = Sandbox.InProcess;
             // TasksRegistry reads and writes the tasks under REGISTRY_PATH_MONITOR of the user's own
             // HKEY_CURRENT_USER here, so the task gets a name of its own and goes afterwards.

@@ -30,9 +30,14 @@ namespace LorviTo.Truekey.SmartNotifier
             return user + "\\" + path;
         }
 
+        private static string Fold(string path)
+        {
+            return path.Replace("\\\\", "\\");
+        }
+
         internal static RegistryKey OpenKey(RegistryKey hive, string path, bool writable = false)
         {
-            return hive.OpenSubKey(path.Replace("\\\\", "\\"), writable);
+            return hive.OpenSubKey(Fold(path), writable);
         }
 
         public static string[] GetRegistrySubKeys(RegistryKey hive, string path)
@@ -74,7 +79,7 @@ namespace LorviTo.Truekey.SmartNotifier
         {
             try
             {
-                using (var key = hive.CreateSubKey(path.Replace("\\\\", "\\")))
+                using (var key = hive.CreateSubKey(Fold(path)))
                 {
                     foreach (var value in values)
                     {
