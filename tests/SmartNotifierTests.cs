@@ -52,8 +52,9 @@ namespace Tests
         [Fact]
         public void ValidTasksRunAfterTheirWaitAndCountIt()
         {
-            var one = AddTask("one", 1500);
-            var two = AddTask("two", 1500);
+            // two runs several times within one's wait, and one must still run.
+            var one = AddTask("one", 3000);
+            var two = AddTask("two", 700);
             var noAction = AddTask("noaction", 500, action: false);
             AddTask("noprogram", 500, program: false);
 

@@ -73,14 +73,20 @@ namespace LorviTo.Truekey.SmartNotifier
         }
 
         /// <summary>
-        /// Makes the key if needed; a long is written as a QWORD, an int as a DWORD.
+        /// Writes only into a key that exists, false when it is gone; a long is written as a QWORD,
+        /// an int as a DWORD.
         /// </summary>
         public static bool WriteRegistryValues(RegistryKey hive, string path, Dictionary<string, object> values)
         {
             try
             {
-                using (var key = hive.CreateSubKey(Fold(path)))
+                using (var key = OpenKey(hive, path, true))
                 {
+                    if (key == null)
+                    {
+                        return false;
+                    }
+
                     foreach (var value in values)
                     {
                         if (value.Value is long)
