@@ -57,10 +57,10 @@ namespace Tests
             Environment.SetEnvironmentVariable("TK_TEST_HOME", "/home/tk");
 
             Assert.Equal("text", helper.GetRegValue(path, "sz"));
-            Assert.Equal("/home/tk/x\0", helper.GetRegValue(path, "expand"));
+            Assert.Equal("/home/tk/x", (string)helper.GetRegValue(path, "expand"));
             Assert.Equal(-2, helper.GetRegValue(path, "dword"));
             Assert.Equal(1L << 40, helper.GetRegValue(path, "qword"));
-            Assert.Equal(new byte[] { 1, 2, 250, 0 }, ((byte[])helper.GetRegValue(path, "binary")).Take(4));
+            Assert.Equal(new byte[] { 1, 2, 250 }, helper.GetRegValue(path, "binary"));
             Assert.Equal(new[] { "a", "bc" }, helper.GetRegValue(path, "multi"));
             Assert.Equal(40000, ((string)helper.GetRegValue(path, "long")).Length);
             Assert.Equal("none", helper.GetRegValue(path, "missing", "none"));
@@ -95,7 +95,7 @@ namespace Tests
     {
         private readonly Sandbox box = new Sandbox();
         private readonly ReceiverFixture receiver;
-        private static readonly string[] Install = { "affiliate_id=4321", "distinct_id=INST:abc", "p=tk_test", "campaign_id=c1", "HnC=hidden" };
+        private static readonly string[] Install = { "affiliate_id=4321", "distinct_id=INST:abc", "p=tk_test", "campaign_id=c1", "HnC=hidden", "_inst_flag_redirect_path=/opt/tk" };
 
         public InstallerLibraryTests(ReceiverFixture receiver)
         {
@@ -133,6 +133,7 @@ namespace Tests
             Assert.Equal("hidden", box.GetValue("LocalMachine", @"SOFTWARE\TrueKey\Params", "HnC"));
             Assert.Equal("c1", box.GetValue("LocalMachine", @"SOFTWARE\TrueKey\Params", "CampaignId"));
             Assert.Equal("tk_test", box.GetValue("LocalMachine", @"SOFTWARE\LorviTo\True Key", "NetworkId"));
+            Assert.Equal("/opt/tk", box.GetValue("LocalMachine", @"SOFTWARE\LorviTo\True Key", "RedirectTrueKeyPath"));
             Assert.Contains("InstallId: INST:abc", output);
             receiver.Clear();
 

@@ -43,7 +43,7 @@ namespace Tests
             box.Run(Exe, "healthcheck");
 
             var health = receiver.WaitFor("event: TrueKey health check ");
-            Assert.Contains("\"message\":\"bca binaries(available : False); Tk service(running : False, installed : False, available : True, dependencies : False", health);
+            Assert.Contains("\"message\":\"bca binaries(available : False);bca service(available : False); Tk service(running : False, installed : False, available : True, dependencies : False", health);
             Assert.Contains("\"healthcheck_status\":\"False\"", health);
             Assert.Contains("\"tk_service_running\":\"False\"", health);
             Assert.Contains("\"bca_dlls_available\":\"False\"", health);

@@ -9,7 +9,7 @@ namespace Tests
         {
             return new TkHealth
             {
-                SeviceHealth = new ServiceCheckList { IsServiceRunning = running, IsServiceInstalled = true, IsBCAServiceAvailable = true, IsTKServiceHelperInstalled = true, Version = "1.0" },
+                SeviceHealth = new ServiceCheckList { IsServiceRunning = running, IsServiceInstalled = true, IsBCAServiceAvailable = running, IsTKServiceHelperInstalled = true, Version = "1.0" },
                 PluginAvailability = new SFPluginCheckList { HasLoadSucceeded = pluginLoads, IsPluginAvailable = true, IsRuntimeAvailable = true, Version = "2.0" },
                 SDKAvailability = new ServiceClientCheckList { HasInitSucceeded = sdkInits, HasLoadSucceeded = true, Version = "3.0" },
             };
@@ -20,7 +20,7 @@ namespace Tests
         {
             Assert.Equal("bca binaries(available : False);bca service(available : True); Tk service(running : True, bcaadapter :False, version :1.0); plugin(load : True, version :2.0); sdk(init : True, version :3.0); tk service helper(installed :True)",
                 Health(true, true, true).ConditionSummary);
-            Assert.Equal("bca binaries(available : False);bca service(available : True); Tk service(running : False, installed : True, bcaadapter :False, version :1.0); plugin(load : False, shortpath load : False, version :2.0); sdk(init : False, load : True, version :3.0); tk service helper(installed :True)",
+            Assert.Equal("bca binaries(available : False);bca service(available : False); Tk service(running : False, installed : True, bcaadapter :False, version :1.0); plugin(load : False, shortpath load : False, version :2.0); sdk(init : False, load : True, version :3.0); tk service helper(installed :True)",
                 Health(false, false, false).ConditionSummary);
         }
 

@@ -45,7 +45,7 @@ static int key_path(uintptr_t handle, char *out, size_t size)
     return 1;
 }
 
-/* Appends the sub key, lower-cased, one folder per name; empty names (doubled backslashes) fold away. */
+/* Appends the sub key, lower-cased, one folder per name; a leading or trailing backslash is dropped. */
 static void join(char *path, size_t size, const char *sub)
 {
     size_t n = strlen(path);
@@ -237,7 +237,9 @@ static int is_dir(const char *path)
 
 static int open_key(uintptr_t parent, const char *sub, int create, void **result, int *disposition)
 {
-    struct key *k = malloc(sizeof *k);
+    struct key *k;
+    if (sub != NULL && strstr(sub, "\\\\") != NULL) return ERROR_FILE_NOT_FOUND; /* an empty key name, as Windows refuses it */
+    k = malloc(sizeof *k);
     if (!key_path(parent, k->path, sizeof k->path)) { free(k); return ERROR_FILE_NOT_FOUND; }
     join(k->path, sizeof k->path, sub);
     if (!is_dir(k->path)) {

@@ -73,7 +73,7 @@ namespace InstallerEvents
             finally
             {
                 string s = sbMain.ToString();
-                if (!string.IsNullOrWhiteSpace(s))
+                if (!string.IsNullOrWhiteSpace(s) && s != "[this:" + (infos.Count + 1) + "]")
                 {
                     infos.Add(s);
                 }

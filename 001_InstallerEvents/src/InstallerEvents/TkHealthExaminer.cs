@@ -67,8 +67,7 @@ namespace InstallerEvents
                 {
                     StringBuilder sb = new StringBuilder(1024);
                      sb.Append("bca binaries(available : " + SeviceHealth.IsBCADllAvailable);
-                    if (SeviceHealth.IsBCAServiceAvailable)
-                        sb.Append(");bca service(available : " + SeviceHealth.IsBCAServiceAvailable);
+                    sb.Append(");bca service(available : " + SeviceHealth.IsBCAServiceAvailable);
                    sb.Append("); Tk service(running : " + SeviceHealth.IsServiceRunning);
                     if (!SeviceHealth.IsServiceRunning)
                     {
@@ -252,6 +251,7 @@ namespace InstallerEvents
                      checkList.IsServiceDependenciesAvailable = VerifyDependencies(deps, _tkPath, errLogs);                     
                  }
             }
+            svController.Dispose();
            
         /////////BCA ADAPTER
             // Try Loading the BCA Adapter //
@@ -296,6 +296,7 @@ namespace InstallerEvents
            {
                checkList.IsBCAServiceAvailable = false;
            }            
+           svcBCAService.Dispose();
 
             /////////BCA
 
@@ -316,6 +317,7 @@ namespace InstallerEvents
             {
                 errLogs.Append("service helper not installed : " + ex.Message + ";");
             } 
+            svcHelper.Dispose();
            if(!checkList.IsTKServiceHelperInstalled)
            {
                 string tkHelperPath = Properties.Resources.TrueKeyHelperServiceExeName;

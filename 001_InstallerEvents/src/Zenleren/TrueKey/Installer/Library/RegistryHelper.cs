@@ -270,8 +270,7 @@ namespace Zenleren.TrueKey.Installer.Library
                 {
                     case REG_NONE:
                     case REG_BINARY:
-                        // The whole buffer is returned, not just bufLen bytes. Callers get
-                        // trailing zero padding up to the buffer size.
+                        Array.Resize(ref data, bufLen);
                         return data;
                     
                     case REG_DWORD:
@@ -298,9 +297,7 @@ namespace Zenleren.TrueKey.Installer.Library
                         return Encoding.Unicode.GetString(data, 0, bufLen - 2); // remove terminator
                     
                     case REG_EXPAND_SZ:
-                        // No terminator is trimmed here, so the expanded string can keep a
-                        // trailing '\0'.
-                        return Environment.ExpandEnvironmentVariables(Encoding.Unicode.GetString(data, 0, bufLen));
+                        return Environment.ExpandEnvironmentVariables(Encoding.Unicode.GetString(data, 0, bufLen - 2)); // remove terminator
                     
                     case REG_MULTI_SZ:
                         {
@@ -349,6 +346,7 @@ namespace Zenleren.TrueKey.Installer.Library
         public bool SetRegValue(string keyPath, string valName, object value, RegistryValueKind type, bool is32Bits = false)
         {
             IntPtr hKey = IntPtr.Zero;
+            IntPtr valPtr = IntPtr.Zero;
             Int32 err;
             try
             {
@@ -381,7 +379,6 @@ namespace Zenleren.TrueKey.Installer.Library
                 }
 
                 Int32 valSize = 0;
-                IntPtr valPtr = IntPtr.Zero;
                 switch (type)
                 {
                     case RegistryValueKind.String:
@@ -426,14 +423,14 @@ namespace Zenleren.TrueKey.Installer.Library
             catch (Exception ex)
             {
                 _logger.Error("ERROR setting reg:" + ex.Message);
+                return false;
             }
             finally
             {
                 if (hKey != IntPtr.Zero)
                     RegCloseKey(hKey);
+                Marshal.FreeHGlobal(valPtr);
             }
-			// An exception caught above still reaches this line, so true is returned. Only open
-			// and write errors report false.
 			return true;
         }
 
@@ -510,6 +507,7 @@ namespace Zenleren.TrueKey.Installer.Library
                     // RegDeleteKey takes no view flag. The view used comes from the hKey opened
                     // above.
                     err = RegDeleteKey(hKey, keyName);
+                    RegCloseKey(hKey);
 
                     if (err == 0)
                         retVal = true;
@@ -598,12 +596,6 @@ namespace Zenleren.TrueKey.Installer.Library
                 {
                     instance.SetRegValue(@"SOFTWARE\TrueKey\Params", BACKEND_ENV, paramsCollection[BACKEND_ENV], RegistryValueKind.String);
                 }
-
-                // These two writes target the True Key key while still inside the Params block,
-                // before that key is created below. If the key does not exist yet, they fail to
-                // open and log an error.
-                instance.SetRegValue(@"SOFTWARE\LorviTo\True Key", @"RedirectTrueKeyPath", paramsCollection.Get("_inst_flag_redirect_path"), RegistryValueKind.String);
-                instance.SetRegValue(@"SOFTWARE\LorviTo\True Key", @"RedirectBrowser", paramsCollection.Get("_inst_flag_redirect_browser"), RegistryValueKind.String);
             }
 
 
@@ -611,6 +603,8 @@ namespace Zenleren.TrueKey.Installer.Library
             // be written.
             if (instance.CreateRegKey(@"SOFTWARE\LorviTo\True Key", false))
             {
+                instance.SetRegValue(@"SOFTWARE\LorviTo\True Key", @"RedirectTrueKeyPath", paramsCollection.Get("_inst_flag_redirect_path"), RegistryValueKind.String);
+                instance.SetRegValue(@"SOFTWARE\LorviTo\True Key", @"RedirectBrowser", paramsCollection.Get("_inst_flag_redirect_browser"), RegistryValueKind.String);
                 if (!String.IsNullOrEmpty(paramsCollection[@"distinct_id"]))
                 {
                     instance.SetRegValue(@"SOFTWARE\LorviTo\True Key", @"InstallId", paramsCollection[@"distinct_id"], RegistryValueKind.String);
@@ -787,9 +781,7 @@ namespace Zenleren.TrueKey.Installer.Library
             try
             {
                 _logger.Info("RegistryHelper::GetInstallId::Entering...");
-                // The doubled backslashes in a verbatim string stay as two separators in the path,
-                // and the registry API is relied on to accept them.
-                installId = (string)GetRegValue(@"SOFTWARE\\LorviTo\\True Key", @"InstallId");
+                installId = (string)GetRegValue(@"SOFTWARE\LorviTo\True Key", @"InstallId");
             }
             catch (Exception exception)
             {
@@ -852,8 +844,6 @@ namespace Zenleren.TrueKey.Installer.Library
             
             if (!String.IsNullOrEmpty(affId))
             {
-                // Written in the 32-bit view, while GetAffIDFromRegistry reads the same key from
-                // the 64-bit view.
                 bool result = SetRegValue(Settings.Default.CspCachePath + Settings.Default.ApplicationID, Settings.Default.AffIDKeyName, affId, RegistryValueKind.String, true);
                 _logger.Debug("RegistryHelper::SetAffId -  Result: " + result);
             }
@@ -866,7 +856,7 @@ namespace Zenleren.TrueKey.Installer.Library
         public String GetAffIDFromRegistry()
         {
             String affId = Settings.Default.DefaultAffId;
-            object rtnObj = GetRegValue(Settings.Default.CspCachePath + Settings.Default.ApplicationID, Settings.Default.AffIDKeyName);
+            object rtnObj = GetRegValue(Settings.Default.CspCachePath + Settings.Default.ApplicationID, Settings.Default.AffIDKeyName, true);
 
             var strAffId = rtnObj != null ? (string)rtnObj : null;
 

@@ -617,10 +617,7 @@ namespace Zenleren.TrueKey.Installer.Library.MixPanel
 
         private DateTime getUTCTimeBase()
         {
-            // new DateTime(1970, 1, 1) has Kind Unspecified, so ToUniversalTime treats it as local
-            // time. At UTC+2 the base moves two hours earlier. Elapsed deltas do not change
-            // because both ends use this base, but the start-event seconds shift by the offset.
-            return new DateTime(1970, 1, 1).ToUniversalTime();
+            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToUniversalTime();
         }
 
         /// <summary>

@@ -158,6 +158,7 @@ namespace Zenleren.TrueKey.Installer.Library.Support
                 if (regSubKey != null)
                 {
                     value = regSubKey.GetValue(key);
+                    regSubKey.Close();
                 }
             }
             catch (Exception)
@@ -177,6 +178,7 @@ namespace Zenleren.TrueKey.Installer.Library.Support
                 // The key is opened writable. Without write access OpenSubKey throws, the
                 // exception is swallowed, and logging stays off.
                 regSubKey = regHive.OpenSubKey(keyPath, true);
+                regHive.Close();
             }
             catch (Exception)
             { }
