@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using LorviTo.Truekey.SmartNotifier;
 using Microsoft.Win32;
@@ -39,7 +40,7 @@ namespace Tests
             return marker;
         }
 
-        private static bool Eventually(Func<bool> condition, int milliseconds = 8000)
+        internal static bool Eventually(Func<bool> condition, int milliseconds = 8000)
         {
             for (int waited = 0; waited < milliseconds; waited += 100)
             {
@@ -132,14 +133,17 @@ namespace Tests
                 key.SetValue("Action", 1);
                 key.SetValue("NextTime", 5000);
                 key.SetValue("Invocation", 2);
+                key.SetValue("Feature", "vault");
             }
             var tasks = new TasksRegistry(Tasks);
             Assert.True(tasks.Initialize());
 
             try
             {
+                Assert.Equal("vault", tasks.GetTasks().Single(t => t.Name == name).FeatureName);
                 tasks.IncrementDefaultInvokeCount(name.ToUpperInvariant());
-                Assert.Equal(3, Registry.CurrentUser.OpenSubKey(path).GetValue("Invocation"));
+                tasks.IncrementDefaultInvokeCount(name);
+                Assert.Equal(4, Registry.CurrentUser.OpenSubKey(path).GetValue("Invocation"));
 
                 tasks.ResetDefaultInvokeCount(name);
                 Assert.Equal(0, Registry.CurrentUser.OpenSubKey(path).GetValue("Invocation"));
@@ -150,11 +154,22 @@ namespace Tests
 
                 tasks.UpdateTaskFlags(name, 4);
                 Assert.Equal(4, Registry.CurrentUser.OpenSubKey(path).GetValue("Flags"));
+
+                // Started again, it still follows tasks being added.
+                tasks.Uninitialize();
+                Assert.True(tasks.Initialize());
+                using (var key = Registry.CurrentUser.CreateSubKey(path + "added"))
+                {
+                    key.SetValue("Task", "/bin/true");
+                    key.SetValue("Action", 1);
+                }
+                Assert.True(SmartNotifierTests.Eventually(() => tasks.GetTasks().Any(t => t.Name == name + "added")));
             }
             finally
             {
                 tasks.Dispose();
                 Registry.CurrentUser.DeleteSubKeyTree(path);
+                Registry.CurrentUser.DeleteSubKeyTree(path + "added", false);
             }
         }
     }

@@ -64,7 +64,6 @@ namespace LorviTo.Truekey.SmartNotifier
         {
             _registryInfo = new RegistryMonitorInfo(RegistryHelper.WithCurrentUserPath(path), Registry.Users);
             _taskAddDeletedMonitor = new RegistryEventMonitor("_TaskMonitor_");
-            _taskAddDeletedMonitor.NotifyEvent += TaskAddDeletedMonitor_NotifyEvent;
         }
 
         /// <summary>
@@ -79,6 +78,7 @@ namespace LorviTo.Truekey.SmartNotifier
                 var ret = _taskAddDeletedMonitor.Start(_registryInfo);
                 if (ret)
                 {
+                    _taskAddDeletedMonitor.NotifyEvent += TaskAddDeletedMonitor_NotifyEvent;
                     InitTasks();
                 }
 
@@ -208,10 +208,8 @@ namespace LorviTo.Truekey.SmartNotifier
                 if (result.Count() > 0)
                 {
                     TaskAction task = result.First();
-                    // Changes only the copy taken by First(); the cached list keeps the old count
-                    // until the next sync re-reads the registry. For example, a stored count of 2
-                    // becomes 3 in the registry while the list still shows 2.
                     task.DefaultTimeInvokeCount = task.DefaultTimeInvokeCount + 1;
+                    _taskActions = _taskActions.Select(x => x.Name == task.Name ? task : x).ToList();
                     WriteInvocationRegistryValues(task);
                 }
             }
@@ -225,9 +223,8 @@ namespace LorviTo.Truekey.SmartNotifier
                 if (result.Count() > 0)
                 {
                     TaskAction task = result.First();
-                    // Changes only this copy; the registry is written and the cached list catches
-                    // up on the next sync.
                     task.DefaultTimeInvokeCount = 0;
+                    _taskActions = _taskActions.Select(x => x.Name == task.Name ? task : x).ToList();
                     WriteInvocationRegistryValues(task);
                 }
             }
@@ -332,7 +329,8 @@ namespace LorviTo.Truekey.SmartNotifier
                     Constants.REGISTRY_NAME_NAG_NEXTTIME,
                     Constants.REGISTRY_NAME_NAG_INVOCATION,
                     Constants.REGISTRY_NAME_DEFAULT_NEXTTIME,
-                    Constants.REGISTRY_NAME_FLAGS
+                    Constants.REGISTRY_NAME_FLAGS,
+                    Constants.REGISTRY_NAME_FEATURE
                 };
 
             var ret = RegistryHelper.ReadRegistryValues(Registry.CurrentUser, GetRegistryTaskSubpath(taskName), names);
@@ -373,7 +371,6 @@ namespace LorviTo.Truekey.SmartNotifier
             ret.TryGetValue(Constants.REGISTRY_NAME_FLAGS, out regVal);
             int flags = regVal is Int32 ? (int) regVal : 0;
 
-            // This name is not in the list requested above.
             ret.TryGetValue(Constants.REGISTRY_NAME_FEATURE, out regVal);
             string feature = regVal != null ? regVal.ToString() : null;
 
