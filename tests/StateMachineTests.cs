@@ -39,6 +39,31 @@ namespace Tests
             }
         }
 
+        /// <summary>A state that stays in Enter until the machine is cancelled.</summary>
+        private class Waiting : IState
+        {
+            private readonly List<string> log;
+            public readonly ManualResetEventSlim Entered = new ManualResetEventSlim();
+
+            public Waiting(List<string> log)
+            {
+                this.log = log;
+            }
+
+            public string Enter(CancellationToken token, object presistent)
+            {
+                log.Add("enter wait");
+                Entered.Set();
+                token.WaitHandle.WaitOne();
+                return null;
+            }
+
+            public void Leave(object presistent)
+            {
+                log.Add("leave wait");
+            }
+        }
+
         private StateMachine Machine(params Step[] steps)
         {
             var machine = new StateMachine();
@@ -66,6 +91,27 @@ namespace Tests
 
             Assert.Null(machine.Begin("a"));
             Assert.Equal(new[] { "enter a", "leave a", "enter c" }, log);
+        }
+
+        [Fact]
+        public void CancelFromAnotherThreadWaitsForTheRunningStateAndEndsQueuedBegins()
+        {
+            var waiting = new Waiting(log);
+            var machine = Machine(new Step(log, "b", null));
+            machine.Add("wait", waiting);
+            new Thread(() => machine.Begin("wait")) { IsBackground = true }.Start();
+            Assert.True(waiting.Entered.Wait(5000));
+            string queued = "not returned";
+            var second = new Thread(() => queued = machine.Begin("b")) { IsBackground = true };
+            second.Start();
+            Assert.True(SpinWait.SpinUntil(() => (second.ThreadState & ThreadState.WaitSleepJoin) != 0, 5000));
+
+            machine.Cancel();
+
+            Assert.Equal(new[] { "enter wait", "leave wait" }, log);
+            Assert.True(second.Join(5000));
+            Assert.Null(queued);
+            Assert.Equal(new[] { "enter wait", "leave wait" }, log);
         }
 
         [Fact]

@@ -51,19 +51,21 @@ namespace Velocity.State
 				{
 					token.ThrowIfCancellationRequested ();
 
+					Task<string> task;
 					lock (m_queueLock)
 					{
 						if (m_stateTaskQueue.Count > 0)
 						{
-							// Tasks start in queue order; the thread exits once the queue is
-							// empty.
-							m_stateTaskQueue.Dequeue ().Start ();
+							// Tasks run in queue order on this thread, so Cancel's Join waits for
+							// the running one; the thread exits once the queue is empty.
+							task = m_stateTaskQueue.Dequeue ();
 						}
 						else
 						{
 							break;
 						}
 					}
+					task.RunSynchronously ();
 				}
 			}
 			catch (OperationCanceledException) { }
@@ -105,7 +107,8 @@ namespace Velocity.State
 					m_currentState = null;
 				}
 
-				string next = state;
+				// A task that Cancel ends before it ran enters no state.
+				string next = token.IsCancellationRequested ? null : state;
 
 				while (next != null && m_states.ContainsKey (next))
 				{
@@ -185,7 +188,11 @@ namespace Velocity.State
 
 			lock (m_queueLock)
 			{
-				m_stateTaskQueue.Clear ();
+				// Tasks that never ran end here with their cancelled token, so their Begin returns.
+				while (m_stateTaskQueue.Count > 0)
+				{
+					m_stateTaskQueue.Dequeue ().RunSynchronously ();
+				}
 			}
 
 			if (m_currentState != null)

@@ -43,7 +43,7 @@ namespace Velocity.VisualState
 
         public static object GetEqualTo(DependencyObject obj)
         {
-            return ((string)obj.GetValue(EqualToProperty));
+            return obj.GetValue(EqualToProperty);
         }
 
         public static void SetEqualTo(DependencyObject obj, object EqualTo)
@@ -55,7 +55,7 @@ namespace Velocity.VisualState
 
         public static object GetNotEqualTo(DependencyObject obj)
         {
-            return ((string)obj.GetValue(NotEqualToProperty));
+            return obj.GetValue(NotEqualToProperty);
         }
 
         public static void SetNotEqualTo(DependencyObject obj, object NotEqualTo)
@@ -67,7 +67,7 @@ namespace Velocity.VisualState
 
         public static object GetGreaterThan(DependencyObject obj)
         {
-            return ((string)obj.GetValue(GreaterThanProperty));
+            return obj.GetValue(GreaterThanProperty);
         }
 
         public static void SetGreaterThan(DependencyObject obj, object GreaterThan) 
@@ -79,7 +79,7 @@ namespace Velocity.VisualState
 
         public static object GetLessThan(DependencyObject obj)
         {
-            return ((string)obj.GetValue(LessThanProperty));
+            return obj.GetValue(LessThanProperty);
         }
 
         public static void SetLessThan(DependencyObject obj, object LessThan)

@@ -43,7 +43,7 @@ namespace Velocity.VisualState
 
         public static object GetEqualTo(DependencyObject obj)
         {
-            return (string)obj.GetValue(EqualToProperty);
+            return obj.GetValue(EqualToProperty);
         }
 
         public static void SetEqualTo(DependencyObject obj, object EqualTo)
@@ -58,7 +58,7 @@ namespace Velocity.VisualState
 
         public static object GetNotEqualTo(DependencyObject obj)
         {
-            return (string)obj.GetValue(NotEqualToProperty);
+            return obj.GetValue(NotEqualToProperty);
         }
 
         public static void SetNotEqualTo(DependencyObject obj, object NotEqualTo)
@@ -73,7 +73,7 @@ namespace Velocity.VisualState
 
         public static object GetGreaterThan(DependencyObject obj)
         {
-            return (string)obj.GetValue(GreaterThanProperty);
+            return obj.GetValue(GreaterThanProperty);
         }
 
         public static void SetGreaterThan(DependencyObject obj, object GreaterThan)
@@ -89,7 +89,7 @@ namespace Velocity.VisualState
 
         public static object GetLessThan(DependencyObject obj)
         {
-            return (string)obj.GetValue(LessThanProperty);
+            return obj.GetValue(LessThanProperty);
         }
 
         public static void SetLessThan(DependencyObject obj, object LessThan)

@@ -35,9 +35,7 @@ namespace Velocity.VisualState {
             DependencyProperty.RegisterAttached("EqualTo", typeof(object),
                 typeof(Show), new FrameworkPropertyMetadata(null));
         public static object GetEqualTo(DependencyObject obj) {
-            // The value is cast to string, so a target of any other type throws here; inside
-            // OnBindingChanged that is caught and the test is skipped.
-            return (string)obj.GetValue(EqualToProperty);
+            return obj.GetValue(EqualToProperty);
         }
 
         public static void SetEqualTo(DependencyObject obj, object EqualTo) {
@@ -48,7 +46,7 @@ namespace Velocity.VisualState {
             DependencyProperty.RegisterAttached("NotEqualTo", typeof(object),
                 typeof(Show), new FrameworkPropertyMetadata(null));
         public static object GetNotEqualTo(DependencyObject obj) {
-            return (string)obj.GetValue(NotEqualToProperty);
+            return obj.GetValue(NotEqualToProperty);
         }
 
         public static void SetNotEqualTo(DependencyObject obj, object NotEqualTo) {
@@ -59,7 +57,7 @@ namespace Velocity.VisualState {
              DependencyProperty.RegisterAttached("GreaterThan", typeof(object),
                  typeof(Show), new FrameworkPropertyMetadata(null));
         public static object GetGreaterThan(DependencyObject obj) {
-            return (string)obj.GetValue(GreaterThanProperty);
+            return obj.GetValue(GreaterThanProperty);
         }
 
         public static void SetGreaterThan(DependencyObject obj, object GreaterThan) {
@@ -70,7 +68,7 @@ namespace Velocity.VisualState {
              DependencyProperty.RegisterAttached("LessThan", typeof(object),
                  typeof(Show), new FrameworkPropertyMetadata(null));
         public static object GetLessThan(DependencyObject obj) {
-            return (string)obj.GetValue(LessThanProperty);
+            return obj.GetValue(LessThanProperty);
         }
 
         public static void SetLessThan(DependencyObject obj, object LessThan) {

@@ -47,9 +47,8 @@ namespace Velocity.Themes.Futuristic
 				return;
 			}
 
-			// Fresh delegates are built on every change, so the removals in the else branch never
-			// match the ones added earlier; handlers stay once attached, and each non-empty change
-			// adds another set.
+			// The handlers capture nothing, so the delegates built on each change equal the earlier
+			// ones and the removals in the else branch detach them.
 			TextChangedEventHandler textChangedHandler = delegate (object sender, TextChangedEventArgs te) 
 			{
 				var ctrl = sender as FutureTextBox;
@@ -91,6 +90,11 @@ namespace Velocity.Themes.Futuristic
 			// A null or empty placeholder takes the removal path.
 			if (e.NewValue != null && (string)e.NewValue != string.Empty)
 			{
+				// Added once, when the placeholder stops being empty.
+				if (!string.IsNullOrEmpty ((string)e.OldValue))
+				{
+					return;
+				}
 				textBox.TextChanged += textChangedHandler;
 				textBox.GotFocus += gotFocusHandler;
 				textBox.LostFocus += lostFocusHandler;

@@ -127,8 +127,7 @@ namespace Velocity.Themes.Futuristic
 
 			if (m_isDragging && e.LeftButton == MouseButtonState.Pressed)
 			{
-				// Moves the application's main window, not necessarily this one.
-				Application.Current.MainWindow.DragMove ();
+				DragMove ();
 			}
 		}
 
