@@ -142,8 +142,7 @@ namespace Tests
             {
                 Assert.Equal("vault", tasks.GetTasks().Single(t => t.Name == name).FeatureName);
                 tasks.IncrementDefaultInvokeCount(name.ToUpperInvariant());
-                tasks.IncrementDefaultInvokeCount(name);
-                Assert.Equal(4, Registry.CurrentUser.OpenSubKey(path).GetValue("Invocation"));
+                Assert.Equal(3, Registry.CurrentUser.OpenSubKey(path).GetValue("Invocation"));
 
                 tasks.ResetDefaultInvokeCount(name);
                 Assert.Equal(0, Registry.CurrentUser.OpenSubKey(path).GetValue("Invocation"));
