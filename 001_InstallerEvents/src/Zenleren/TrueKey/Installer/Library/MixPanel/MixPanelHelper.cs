@@ -617,7 +617,7 @@ namespace Zenleren.TrueKey.Installer.Library.MixPanel
 
         private DateTime getUTCTimeBase()
         {
-            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToUniversalTime();
+            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         }
 
         /// <summary>
