@@ -38,7 +38,7 @@ namespace Tests
             return Path.Combine(Root, projectDir, "bin", config, "net48", exe);
         }
 
-        public static string SmartNotifier { get { return Built("002_LorviTo/src/LorviTo/Truekey/SmartNotifier", "SmartNotifier.exe"); } }
+        public static string SmartNotifier { get { return Built("src/LorviTo/Truekey/SmartNotifier", "SmartNotifier.exe"); } }
 
         /// <summary>
         /// The store that Microsoft.Win32.Registry of this test process itself uses; Mono reads HOME
@@ -64,8 +64,8 @@ namespace Tests
             Process.Start(psi).WaitForExit();
         }
 
-        public static string InstallerEvents { get { return Built("001_InstallerEvents/src/InstallerEvents", "InstallerEvents.exe"); } }
-        public static string InstallerExample { get { return Built("001_InstallerEvents/examples/InstallerExample", "InstallerExample.exe"); } }
+        public static string InstallerEvents { get { return Built("src/InstallerEvents", "InstallerEvents.exe"); } }
+        public static string InstallerExample { get { return Built("examples/InstallerExample", "InstallerExample.exe"); } }
 
         public Process Start(string exe, params string[] args)
         {
