@@ -29,12 +29,12 @@ namespace InstallerEvents
                 if (!string.IsNullOrEmpty(_path) && Directory.Exists(_path))
                 {
                     IEnumerable<string> files = Directory.EnumerateFiles(_path, "*.*", SearchOption.TopDirectoryOnly);
-                    int threadLimit = 6;
+                    int filesPerEntry = 6;
                     int count = 0;
                     // Only the top folder is listed, so nested files are never counted. Files is
                     // enumerated twice, once for this count and again by the loop, so a file added
                     // between the two can make the total and the listed entries differ.
-                    sbMain.AppendFormat("[total:{0} max:{1}]", files.Count(), threadLimit);
+                    sbMain.AppendFormat("[total:{0} max:{1}]", files.Count(), filesPerEntry);
                     foreach (string file in files)
                     {
                         FileVersionInfo vi = FileVersionInfo.GetVersionInfo(file);
@@ -47,7 +47,7 @@ namespace InstallerEvents
                         // example, 14 files give entries of 6, 6 and 2 files, and each entry after
                         // the first starts with "[this:n]" where n is its position counting from
                         // 1.
-                        if (++count >= threadLimit)
+                        if (++count >= filesPerEntry)
                         {
                             infos.Add(sbMain.ToString());
                             sbMain.Clear();

@@ -202,8 +202,8 @@ namespace InstallerEvents
             ServiceController svController = new ServiceController(serviceName);
             StringBuilder errLogs = new StringBuilder(1024);
             ServiceCheckList checkList = new ServiceCheckList();
-             string tkpath = Properties.Resources.TrueKeyServiceExeName;
-            string servicePath = Path.Combine(_tkPath, tkpath);
+             string serviceExeName = Properties.Resources.TrueKeyServiceExeName;
+            string servicePath = Path.Combine(_tkPath, serviceExeName);
             try
             {
 
@@ -320,10 +320,10 @@ namespace InstallerEvents
             svcHelper.Dispose();
            if(!checkList.IsTKServiceHelperInstalled)
            {
-                string tkHelperPath = Properties.Resources.TrueKeyHelperServiceExeName;
+                string helperExeName = Properties.Resources.TrueKeyHelperServiceExeName;
                 //Check the availbality  
-                string hpath = Path.Combine(_tkPath, tkHelperPath);
-                checkList.IsTKServiceHelperAvailable = File.Exists(hpath);
+                string helperPath = Path.Combine(_tkPath, helperExeName);
+                checkList.IsTKServiceHelperAvailable = File.Exists(helperPath);
            }
 
         //check presence of the bca, redwood and provider binaries
@@ -474,8 +474,8 @@ namespace InstallerEvents
                {
                    // Retries with the 8.3 short path, in case the long path itself is why the load
                    // failed.
-                   string op= GetShortPath(sfPath);
-                   IntPtr modulePtr2 = Win32Export.LoadLibrary(op);
+                   string shortPath= GetShortPath(sfPath);
+                   IntPtr modulePtr2 = Win32Export.LoadLibrary(shortPath);
                    if (modulePtr2 != IntPtr.Zero)
                    {
                        checkList.HasShortPathLoadSucceeded = true;  
@@ -519,7 +519,7 @@ namespace InstallerEvents
                 if (!File.Exists(fullPath))
                 {
                     logs.Append(dep + " doesn't exist;");
-                    haveDeps &= false;
+                    haveDeps = false;
                      continue;
                 }
                 //Try Loading it as an assembly
