@@ -226,7 +226,7 @@ namespace Zenleren.TrueKey.Installer.Library
                         HKEY_LOCAL_MACHINE,
                         keyPath,
                         0,
-                        (Int32)(KEY_READ | KEY_WOW64_32KEY),
+                        KEY_READ | KEY_WOW64_32KEY,
                         out hKey);
                 }
                 else
@@ -235,7 +235,7 @@ namespace Zenleren.TrueKey.Installer.Library
                         HKEY_LOCAL_MACHINE,
                         keyPath,
                         0,
-                        (Int32)(KEY_READ | KEY_WOW64_64KEY),
+                        KEY_READ | KEY_WOW64_64KEY,
                         out hKey);
                 }
 
@@ -356,7 +356,7 @@ namespace Zenleren.TrueKey.Installer.Library
                         HKEY_LOCAL_MACHINE,
                         keyPath,
                         0,
-                        (Int32)(KEY_WRITE | KEY_WOW64_32KEY),
+                        KEY_WRITE | KEY_WOW64_32KEY,
                         out hKey);
                 }
                 else
@@ -365,7 +365,7 @@ namespace Zenleren.TrueKey.Installer.Library
                         HKEY_LOCAL_MACHINE,
                         keyPath,
                         0,
-                        (Int32)(KEY_WRITE | KEY_WOW64_64KEY),
+                        KEY_WRITE | KEY_WOW64_64KEY,
                         out hKey);
                 }
 
@@ -494,12 +494,12 @@ namespace Zenleren.TrueKey.Installer.Library
                 if (is32Bits)
                 {
                     err = RegOpenKeyEx(HKEY_LOCAL_MACHINE, keyPath,
-                        0, (Int32)(KEY_WRITE | KEY_WOW64_32KEY), out hKey);
+                        0, KEY_WRITE | KEY_WOW64_32KEY, out hKey);
                 }
                 else
                 {
                     err = RegOpenKeyEx(HKEY_LOCAL_MACHINE, keyPath,
-                        0, (Int32)(KEY_WRITE | KEY_WOW64_64KEY), out hKey);
+                        0, KEY_WRITE | KEY_WOW64_64KEY, out hKey);
                 }
 
                 if (err == 0)

@@ -341,8 +341,6 @@ namespace Zenleren.TrueKey.Installer.Library.MixPanel
 
         private string getToken()
         {
-            string sRet = string.Empty;
-
             string sToken = "YOUR_TRACKING_TOKEN";
             string sDEVToken = "YOUR_DEV_TRACKING_TOKEN";
             string sFileName = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
@@ -355,9 +353,7 @@ namespace Zenleren.TrueKey.Installer.Library.MixPanel
                 logger.Debug("current fileName:" + sFileName + " is DEV, so use the DEV token");
             }
 
-            sRet = sToken;
-
-            return sRet;
+            return sToken;
         }
 
         /// <summary>
@@ -380,11 +376,7 @@ namespace Zenleren.TrueKey.Installer.Library.MixPanel
 
         private string GetAssemblyFileversion()
         {
-            string sRet = string.Empty;
-
-            sRet = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-
-            return sRet;
+            return Assembly.GetExecutingAssembly().GetName().Version.ToString();
         }
 
         private Boolean GetDefaultMixPanelInfo(ref MixPanelInfo defaultMPI)
@@ -444,9 +436,8 @@ namespace Zenleren.TrueKey.Installer.Library.MixPanel
         {
             TimeSpan ts = (DateTime.UtcNow - this.getUTCTimeBase());
             TimeSpan delta = ts - startTSTime;
-            int iMilisec = (int)delta.TotalMilliseconds;
 
-            return iMilisec;
+            return (int)delta.TotalMilliseconds;
         }
 
         /// <summary>
@@ -468,9 +459,9 @@ namespace Zenleren.TrueKey.Installer.Library.MixPanel
             this.startTime = DateTime.UtcNow - getUTCTimeBase();
 
             // These are whole seconds, while every elapsed-time property is in milliseconds.
-            int iStartMSTime = (int)this.startTime.TotalSeconds;
+            int iStartSeconds = (int)this.startTime.TotalSeconds;
 
-            this.Post("Started installer executable", "installer_time_of_start_event", iStartMSTime);
+            this.Post("Started installer executable", "installer_time_of_start_event", iStartSeconds);
         }
 
         public void PostStartedInstallation()
