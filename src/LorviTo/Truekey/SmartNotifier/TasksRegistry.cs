@@ -112,8 +112,7 @@ namespace LorviTo.Truekey.SmartNotifier
         /// </summary>
         private static List<TaskAction> GetValidTasks(List<TaskAction> tasks)
         {
-            var tas = tasks.Where(x => !string.IsNullOrEmpty(x.TaskExe) && x.Action != null).ToList();
-            return tas;
+            return tasks.Where(x => !string.IsNullOrEmpty(x.TaskExe) && x.Action != null).ToList();
         }
 
         /// <summary>
@@ -124,17 +123,17 @@ namespace LorviTo.Truekey.SmartNotifier
         {
             foreach (var taskAction in _taskActions)
             {
-                var findRegistry = new RegistryEventMonitor(Constants.EVENTNAME_NAGUI_REGISTRY_RESPONSE);
+                var taskMonitor = new RegistryEventMonitor(Constants.EVENTNAME_NAGUI_REGISTRY_RESPONSE);
                 var keyPath = Constants.REGISTRY_PATH_MONITOR +  "\\\\" + taskAction.Name;
-                if (findRegistry.Start(new RegistryMonitorInfo(RegistryHelper.WithCurrentUserPath(keyPath), Registry.Users)))
+                if (taskMonitor.Start(new RegistryMonitorInfo(RegistryHelper.WithCurrentUserPath(keyPath), Registry.Users)))
                 {
-                    findRegistry.NotifyEvent += regEventMonitor_NotifyEvent;
-                    _monitors.Add(findRegistry);
+                    taskMonitor.NotifyEvent += regEventMonitor_NotifyEvent;
+                    _monitors.Add(taskMonitor);
                 }
                 else
                 {
                     Logger.Error("TasksRegistry task entry monitoring failed [" + taskAction.Name + "]");
-                    findRegistry.Dispose();
+                    taskMonitor.Dispose();
                 }
             }
         }
@@ -351,10 +350,10 @@ namespace LorviTo.Truekey.SmartNotifier
             ret.TryGetValue(Constants.REGISTRY_NAME_NAG_NEXTTIME, out regVal);
             // Accepts the value as either a QWORD or a DWORD, widening the DWORD to long; other
             // types give null.
-            long? nexTime = regVal is Int64 ? (long?)regVal : null;
-            if(!nexTime.HasValue)
+            long? nextTime = regVal is Int64 ? (long?)regVal : null;
+            if(!nextTime.HasValue)
             {
-                nexTime = regVal is Int32 ? (long?)Convert.ToInt64(regVal) : null;
+                nextTime = regVal is Int32 ? (long?)Convert.ToInt64(regVal) : null;
             }
 
             ret.TryGetValue(Constants.REGISTRY_NAME_DEFAULT_NEXTTIME, out regVal);
@@ -366,7 +365,7 @@ namespace LorviTo.Truekey.SmartNotifier
 
             ret.TryGetValue(Constants.REGISTRY_NAME_NAG_INVOCATION, out regVal);
             // A missing or non-DWORD count or flag value reads as 0.
-            int invocationTime = regVal is Int32 ? (int) regVal : 0;
+            int invocationCount = regVal is Int32 ? (int) regVal : 0;
 
             ret.TryGetValue(Constants.REGISTRY_NAME_FLAGS, out regVal);
             int flags = regVal is Int32 ? (int) regVal : 0;
@@ -374,44 +373,43 @@ namespace LorviTo.Truekey.SmartNotifier
             ret.TryGetValue(Constants.REGISTRY_NAME_FEATURE, out regVal);
             string feature = regVal != null ? regVal.ToString() : null;
 
-            var action1 = new TaskAction(taskName, action, nexTime, nextDefaultTime, taskExe, taskParam, invocationTime, flags, feature);
-            return action1;
+            return new TaskAction(taskName, action, nextTime, nextDefaultTime, taskExe, taskParam, invocationCount, flags, feature);
         }
 
-        private bool WriteInvocationRegistryValues(TaskAction registry)
+        private bool WriteInvocationRegistryValues(TaskAction task)
         {
             Dictionary<string, object> nameValues = new Dictionary<string, object>();
-            nameValues.Add(Constants.REGISTRY_NAME_NAG_INVOCATION, registry.DefaultTimeInvokeCount);
+            nameValues.Add(Constants.REGISTRY_NAME_NAG_INVOCATION, task.DefaultTimeInvokeCount);
 
-            return RegistryHelper.WriteRegistryValues(Registry.CurrentUser, GetRegistryTaskSubpath(registry.Name), nameValues);
+            return RegistryHelper.WriteRegistryValues(Registry.CurrentUser, GetRegistryTaskSubpath(task.Name), nameValues);
         }
 
-        private bool WriteDefaultNextTime(TaskAction registry)
+        private bool WriteDefaultNextTime(TaskAction task)
         {
             Dictionary<string, object> nameValues = new Dictionary<string, object>();
-            nameValues.Add(Constants.REGISTRY_NAME_DEFAULT_NEXTTIME, registry.DefaultNextWaitTime);
+            nameValues.Add(Constants.REGISTRY_NAME_DEFAULT_NEXTTIME, task.DefaultNextWaitTime);
 
-            return RegistryHelper.WriteRegistryValues(Registry.CurrentUser, GetRegistryTaskSubpath(registry.Name), nameValues);
+            return RegistryHelper.WriteRegistryValues(Registry.CurrentUser, GetRegistryTaskSubpath(task.Name), nameValues);
         }
 
-        private bool WriteFlags(TaskAction registry)
+        private bool WriteFlags(TaskAction task)
         {
             Dictionary<string, object> nameValues = new Dictionary<string, object>();
-            nameValues.Add(Constants.REGISTRY_NAME_FLAGS, registry.Flags);
+            nameValues.Add(Constants.REGISTRY_NAME_FLAGS, task.Flags);
 
-            return RegistryHelper.WriteRegistryValues(Registry.CurrentUser, GetRegistryTaskSubpath(registry.Name), nameValues);
+            return RegistryHelper.WriteRegistryValues(Registry.CurrentUser, GetRegistryTaskSubpath(task.Name), nameValues);
         }
-        private bool WriteRegistryValue(TaskAction registry, string keyName, object val)
+        private bool WriteRegistryValue(TaskAction task, string keyName, object val)
         {
             Dictionary<string, object> nameValues = new Dictionary<string, object>();
             nameValues.Add(keyName, val);
 
-            return RegistryHelper.WriteRegistryValues(Registry.CurrentUser, GetRegistryTaskSubpath(registry.Name), nameValues);
+            return RegistryHelper.WriteRegistryValues(Registry.CurrentUser, GetRegistryTaskSubpath(task.Name), nameValues);
         }
 
-        private void DeleteNextTimeNode(TaskAction registry)
+        private void DeleteNextTimeNode(TaskAction task)
         {
-            RegistryHelper.RemoveRegistryKeyValue(Registry.CurrentUser, GetRegistryTaskSubpath(registry.Name), Constants.REGISTRY_NAME_NAG_NEXTTIME);
+            RegistryHelper.RemoveRegistryKeyValue(Registry.CurrentUser, GetRegistryTaskSubpath(task.Name), Constants.REGISTRY_NAME_NAG_NEXTTIME);
         }
 
         private static string GetRegistryTaskSubpath(string taskName)
