@@ -12,11 +12,11 @@ namespace Velocity.VisualState
         /// Attached property whose changes drive the state switch; targets should be set before
         /// this value changes, since only a change here re-evaluates them.
         /// </summary>
-        public static readonly DependencyProperty BindingProperty = DependencyProperty.RegisterAttached("Binding", typeof(object), typeof (Collapse), new FrameworkPropertyMetadata((object)null, OnBindingChanged));
+        public static readonly DependencyProperty BindingProperty = DependencyProperty.RegisterAttached("Binding", typeof(object), typeof (Collapse), new FrameworkPropertyMetadata(null, OnBindingChanged));
 
         public static object GetBinding(DependencyObject obj)
         {
-            return (object)obj.GetValue(BindingProperty);
+            return obj.GetValue(BindingProperty);
         }
 
         public static void SetBinding(DependencyObject obj, object value)
@@ -124,7 +124,7 @@ namespace Velocity.VisualState
                 dynamic newValue = _TypeConverter(e.NewValue, e.NewValue.GetType());
                 // The tests are OR-ed: any one that holds enables the state, and a later test
                 // never resets it to false.
-                bool isThrue = false;
+                bool isEnabled = false;
                 // Each test has its own try, so a target that fails to convert, or an operator the
                 // type lacks, only makes that one test count as false. For an enum, > and < on
                 // strings throw and are skipped this way.
@@ -136,10 +136,10 @@ namespace Velocity.VisualState
                     {
                         // Each target is converted to the type of the bound value. For example,
                         // bound int 5 with EqualTo "5" becomes 5 == 5, which holds.
-                        dynamic con = _TypeConverter(equalTo, newValue.GetType());
-                        if (con != null && newValue == con)
+                        dynamic converted = _TypeConverter(equalTo, newValue.GetType());
+                        if (converted != null && newValue == converted)
                         {
-                            isThrue = true;
+                            isEnabled = true;
                         }
                     }
                 }
@@ -151,12 +151,12 @@ namespace Velocity.VisualState
 
                     if (notEqualTo != null)
                     {
-                        dynamic con = _TypeConverter(notEqualTo, newValue.GetType());
+                        dynamic converted = _TypeConverter(notEqualTo, newValue.GetType());
                         // With NotEqualTo and EqualTo both set, one of the two holds for any
                         // comparable value, so the state is then always enabled.
-                        if (con != null && newValue != con)
+                        if (converted != null && newValue != converted)
                         {
-                            isThrue = true;
+                            isEnabled = true;
                         }
                     }
                 }
@@ -168,12 +168,12 @@ namespace Velocity.VisualState
 
                     if (greaterThan != null)
                     {
-                        dynamic con = _TypeConverter(greaterThan, newValue.GetType());
+                        dynamic converted = _TypeConverter(greaterThan, newValue.GetType());
                         // Example: bound int 5 with GreaterThan "3" becomes 5 > 3, which holds, so
                         // the state is enabled.
-                        if (con != null && newValue > con)
+                        if (converted != null && newValue > converted)
                         {
-                            isThrue = true;
+                            isEnabled = true;
                         }
                     }
                 }
@@ -185,17 +185,17 @@ namespace Velocity.VisualState
 
                     if (lessThan != null)
                     {
-                        dynamic con = _TypeConverter(lessThan, newValue.GetType());
-                        if (con != null && newValue < con)
+                        dynamic converted = _TypeConverter(lessThan, newValue.GetType());
+                        if (converted != null && newValue < converted)
                         {
-                            isThrue = true;
+                            isEnabled = true;
                         }
                     }
                 }
                 catch { }
 
                 // The original bound value is passed on, not the converted one.
-                if(isThrue)
+                if(isEnabled)
                 { 
                     m_events.OnEnableVisualState(d, e.NewValue);
                 }

@@ -26,7 +26,7 @@ namespace Velocity.VisualState
             var defaultVisibility = Collapse.GetDefaultVisibility(obj);
             // If nothing was recorded, visibility stays unchanged.
             if(defaultVisibility.HasValue)
-                element.Visibility = Collapse.GetDefaultVisibility(obj).Value;
+                element.Visibility = defaultVisibility.Value;
         }
     }
 }

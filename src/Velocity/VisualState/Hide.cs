@@ -29,8 +29,7 @@ namespace Velocity.VisualState
 
         public static Visibility? GetDefaultVisibility(DependencyObject obj)
         {
-            object retval = obj.GetValue(DefaultVisibilityProperty);
-            return (Visibility?)(retval);
+            return (Visibility?)obj.GetValue(DefaultVisibilityProperty);
         }
 
         public static void SetDefaultVisibility(DependencyObject obj, Visibility? value)

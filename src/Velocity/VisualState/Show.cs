@@ -21,9 +21,7 @@ namespace Velocity.VisualState {
             DependencyProperty.RegisterAttached("DefaultVisibility", typeof(Visibility?),
                 typeof(Show), new FrameworkPropertyMetadata(null));
         public static Visibility? GetDefaultVisibility(DependencyObject obj) {
-            object b = obj.GetValue(DefaultVisibilityProperty);
-
-            return (Visibility?)b;
+            return (Visibility?)obj.GetValue(DefaultVisibilityProperty);
         }
 
         public static void SetDefaultVisibility(DependencyObject obj, Visibility? value) {
@@ -92,8 +90,8 @@ namespace Velocity.VisualState {
         /// their order does not matter. A null new value raises neither event.
         /// </summary>
         internal static void OnBindingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-            var matched = d as FrameworkElement;
-            if (matched == null) return;
+            var element = d as FrameworkElement;
+            if (element == null) return;
 
             if (m_events == null) return;
             
@@ -113,10 +111,10 @@ namespace Velocity.VisualState {
                     if (equalTo != null) {
                         // The target is converted to the bound value's type before comparing. For
                         // example, EqualTo "5" with a bound int 5 becomes int 5 and matches.
-                        var targetType = _TypeConverter(equalTo, newValue.GetType());
+                        var convertedEqualTo = _TypeConverter(equalTo, newValue.GetType());
 
-                        if (targetType != null) {
-                            if (newValue == targetType) {
+                        if (convertedEqualTo != null) {
+                            if (newValue == convertedEqualTo) {
                                 isEnabled = true;
                             }
                         }
@@ -126,10 +124,10 @@ namespace Velocity.VisualState {
                 try {
                     var notEqualTo = GetNotEqualTo(d);
                     if (notEqualTo != null) {
-                        var targetType = _TypeConverter(notEqualTo, newValue.GetType());
+                        var convertedNotEqualTo = _TypeConverter(notEqualTo, newValue.GetType());
 
-                        if (targetType != null) {
-                            if (newValue != targetType) {
+                        if (convertedNotEqualTo != null) {
+                            if (newValue != convertedNotEqualTo) {
                                 isEnabled = true;
                             }
                         }
@@ -141,10 +139,10 @@ namespace Velocity.VisualState {
                     if (greaterThan != null) {
                         // For example, GreaterThan "3" with a bound int 5 converts to 3, and 5 > 3
                         // enables the state.
-                        var targetType = _TypeConverter(greaterThan, newValue.GetType());
+                        var convertedGreaterThan = _TypeConverter(greaterThan, newValue.GetType());
 
-                        if (targetType != null) {
-                            if (newValue > targetType) {
+                        if (convertedGreaterThan != null) {
+                            if (newValue > convertedGreaterThan) {
                                 isEnabled = true;
                             }
                         }
@@ -154,10 +152,10 @@ namespace Velocity.VisualState {
                 try {
                     var lessThan = GetLessThan(d);
                     if (lessThan != null) {
-                        var targetType = _TypeConverter(lessThan, newValue.GetType());
+                        var convertedLessThan = _TypeConverter(lessThan, newValue.GetType());
 
-                        if (targetType != null) {
-                            if (newValue < targetType) {
+                        if (convertedLessThan != null) {
+                            if (newValue < convertedLessThan) {
                                 isEnabled = true;
                             }
                         }

@@ -43,14 +43,14 @@ namespace Velocity.Windows
         /// <summary>
         /// Listens for the alt + space combination. If found, cancels the default alt and space key action.
         /// </summary>
-        nint WinProc(nint hwnd, int msg, IntPtr wParam, nint lParam, ref Boolean handled)
+        IntPtr WinProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref Boolean handled)
         {
             switch (msg)
             {
                 case WM_SYSCOMMAND:
                     // The low four bits of the SC_ value are reserved, so they are masked off
                     // before comparing; 0xF105 still matches SC_KEYMENU.
-                    int command = VelocityFullscreenWindow.LOWORD(wParam.ToInt32()) & 0xfff0;
+                    int command = LOWORD(wParam.ToInt32()) & 0xfff0;
                     // Only the Alt+Space key menu is swallowed; every other system command,
                     // including Alt+Tab handling, still reaches the default procedure.
                     handled = command == SC_KEYMENU;

@@ -31,7 +31,7 @@ namespace Velocity.Controls.Primitives
                         context.BeginFigure(new Point((left + xradius), (left + height)), true, true);
                         context.ArcTo(new Point((left + xradius), left), new Size(xradius, xradius), 0, false, SweepDirection.Clockwise, true, true);
                         context.LineTo(new Point((left + width -xradius), left), true, true);
-                        context.ArcTo(new Point((left + width - xradius), (left + height)), new Size(height/2, height/2), 0, false, SweepDirection.Clockwise, true, true);
+                        context.ArcTo(new Point((left + width - xradius), (left + height)), new Size(xradius, xradius), 0, false, SweepDirection.Clockwise, true, true);
                     }
                     else
                     {
@@ -40,7 +40,7 @@ namespace Velocity.Controls.Primitives
                         context.BeginFigure(new Point((left + width), (left + yradius)), true, true);
                         context.ArcTo(new Point(left, (left+yradius)), new Size(yradius, yradius), 0, false, SweepDirection.Counterclockwise, true, true);
                         context.LineTo(new Point((left), (left  + height - yradius)), true, true);
-                        context.ArcTo(new Point((left + width), (left+height-yradius)), new Size(width/2,width/2), 0, false, SweepDirection.Counterclockwise, true, true);
+                        context.ArcTo(new Point((left + width), (left+height-yradius)), new Size(yradius, yradius), 0, false, SweepDirection.Counterclockwise, true, true);
 
                     }
                 }
