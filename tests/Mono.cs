@@ -122,7 +122,15 @@ namespace Tests
             var file = Path.Combine(KeyDir(hive, path), "values.xml");
             if (!File.Exists(file))
                 return null;
-            return XDocument.Load(file).Root.Elements("value").Where(v => (string)v.Attribute("name") == name).Select(v => v.Value).FirstOrDefault();
+            try
+            {
+                return XDocument.Load(file).Root.Elements("value").Where(v => (string)v.Attribute("name") == name).Select(v => v.Value).FirstOrDefault();
+            }
+            catch (System.Xml.XmlException)
+            {
+                // Read while a running program rewrites it: not there yet.
+                return null;
+            }
         }
 
         public void Dispose()
